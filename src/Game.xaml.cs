@@ -188,6 +188,8 @@ namespace ObnoVia
             while (ParseMoveDom(data, out data, out dom))
             {
                 MoveList.Add(dom);
+                // The topmost element comes last, where GetBestMoveDom takes it.
+                MoveList.Sort(ComparisonDisableDom);
 
                 if (false == InjectRegDom)
                 {
@@ -220,7 +222,7 @@ namespace ObnoVia
         {
             if (data.Length > 0 && !data.Equals("undefine"))
             {
-                this.NavigationService.Navigate(new Uri(data));
+                this.NavigationService.Navigate(new Uri(data, UriKind.Relative));
             }
         }
 
@@ -506,6 +508,12 @@ namespace ObnoVia
             {
                 Web.Navigate(uri);
             }
+            // The shared browser leaves the previous game page first.
+            Panel oldParent = Web.Parent as Panel;
+            if (oldParent != null)
+            {
+                oldParent.Children.Remove(Web);
+            }
             LayoutRoot.Children.Insert(0, Web);
         }
 
@@ -514,7 +522,7 @@ namespace ObnoVia
             MessageBoxResult res = MessageBox.Show(MainPage.GetResourceString("IsExit"), "", MessageBoxButton.OKCancel);
             if (MessageBoxResult.OK == res)
             {
-                string time = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss");
+                string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 Config.Set("lastExitTime", time);
                 Config.Save();
                 throw new UnauthorizedAccessException();

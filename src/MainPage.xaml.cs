@@ -160,6 +160,8 @@ namespace ObnoVia
         /// </summary>
         private void PageButtonState()
         {
+            ((ApplicationBarMenuItem)ApplicationBar.MenuItems[0]).IsEnabled = m_NavigatList.CanBack;
+            ((ApplicationBarMenuItem)ApplicationBar.MenuItems[1]).IsEnabled = m_NavigatList.CanForward;
         }
 
         #region web event
@@ -247,12 +249,14 @@ namespace ObnoVia
         //清除历史
         private void Clean_Click(object sender, EventArgs e)
         {
-
+            m_GameList.Clear();
+            m_GameList.Save();
         }
 
         //检查更新
         private void CheakUpDate_Click(object sender, EventArgs e)
         {
+            report.CheckUpdateReport();
         }
 
         //意见反馈
@@ -535,13 +539,23 @@ namespace ObnoVia
 
         public void StrartAppReport()
         {
+            SendReport(TReportType.EStartApp);
+        }
+
+        public void CheckUpdateReport()
+        {
+            SendReport(TReportType.ECheckUpdate);
+        }
+
+        private void SendReport(TReportType type)
+        {
             WebClient client = new WebClient();
             client.UploadProgressChanged += new UploadProgressChangedEventHandler(WebClient_UploadProgressChanged);
             client.UploadStringCompleted += new UploadStringCompletedEventHandler(WebClient_UploadStringCompleted);
             System.Text.StringBuilder strBuilder = new System.Text.StringBuilder();
             // The report body is a comma-separated list of NAME=value pairs.
             strBuilder.Append("REQUEST_TYPE=");
-            strBuilder.Append((int)TReportType.EStartApp);
+            strBuilder.Append((int)type);
 
             strBuilder.Append(",LC=");
             strBuilder.Append(KLC);
@@ -583,7 +597,7 @@ namespace ObnoVia
 
             string strDesUri = "http://phone.obnovia.example/obnovia.do";
             // The upload is asynchronous, so the constructor returns before the server answers.
-            client.UploadStringAsync(new Uri(strDesUri), strBuilder.ToString());
+            client.UploadStringAsync(new Uri(strDesUri), null, strBuilder.ToString(), type);
 
             strBuilder = null;
         }
@@ -601,6 +615,11 @@ namespace ObnoVia
                     // Reading Result throws if the upload failed, and that exception is caught and
                     // ignored.
                     string result = e.Result;
+                    // The server's answer to a check for updates is shown.
+                    if ((TReportType)e.UserState == TReportType.ECheckUpdate)
+                    {
+                        MessageBox.Show(result);
+                    }
                 }
             }
             catch (Exception ex)
