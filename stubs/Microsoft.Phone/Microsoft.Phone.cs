@@ -182,7 +182,7 @@ namespace Microsoft.Phone.Controls
 
     public enum PageOrientation { None = 0, Portrait = 1, Landscape = 2 }
 
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
+    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2 }
 }
 
 namespace Microsoft.Phone.Shell

@@ -233,13 +233,13 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK = 1, Cancel = 2 }
 
     public enum Visibility { Visible, Collapsed }
 
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
+    public enum HorizontalAlignment { Left }
 
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
+    public enum VerticalAlignment { Top }
 
     public struct Point
     {
