@@ -104,7 +104,8 @@ namespace Microsoft.Phone.Controls
     {
         /// <summary>The browser's inner element, from which its mouse events come.</summary>
         internal readonly Border Border = new Border();
-        internal string Cookie = "";
+        /// <summary>document.cookie, one for all the app's browsers.</summary>
+        internal static string Cookie = "";
         private string title = "";
 
         public Uri Source { get; private set; }

@@ -149,7 +149,7 @@ public class Phone
                 browser.Loaded(arg);
                 break;
             case "cookie":
-                browser.Cookie = arg;
+                WebBrowser.Cookie = arg;
                 break;
             case "notify":
                 browser.Notify(arg);
