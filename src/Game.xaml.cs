@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Text;
 using System.Windows;
 using Microsoft.Phone.Controls;
@@ -59,7 +60,7 @@ namespace ObnoVia
             if (-1 == i)
             {
                 result = str;
-                return str;
+                return "";
             }
 
             result = str.Substring(0, i).Trim();
@@ -220,7 +221,7 @@ namespace ObnoVia
 
         private void WindowHide(string data)
         {
-            if (data.Length > 0 && !data.Equals("undefine"))
+            if (data.Length > 0 && !data.Equals("undefined"))
             {
                 this.NavigationService.Navigate(new Uri(data, UriKind.Relative));
             }
@@ -237,6 +238,7 @@ namespace ObnoVia
             dom = new MoveDom();
             dom.DomRect = new Rect();
             int index = -1;
+            double value;
 
             // 1.ID
             index = data.IndexOf(',');
@@ -249,50 +251,56 @@ namespace ObnoVia
 
             // 2.X
             index = data.IndexOf(',');
-            if (-1 == index || index >= (data.Length - 1))
+            if (-1 == index || index >= (data.Length - 1) || !double.TryParse(data.Substring(0, index), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 return false;
             }
-            dom.DomRect.X = Convert.ToInt32(data.Substring(0, index));
+            dom.DomRect.X = value;
             data = data.Substring(index + 1);
 
             // 3.Y
             index = data.IndexOf(',');
-            if (-1 == index || index >= (data.Length - 1))
+            if (-1 == index || index >= (data.Length - 1) || !double.TryParse(data.Substring(0, index), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 return false;
             }
-            dom.DomRect.Y = Convert.ToInt32(data.Substring(0, index));
+            dom.DomRect.Y = value;
             data = data.Substring(index + 1);
 
             // 4.Width
             index = data.IndexOf(',');
-            if (-1 == index || index >= (data.Length - 1))
+            if (-1 == index || index >= (data.Length - 1) || !double.TryParse(data.Substring(0, index), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 return false;
             }
-            dom.DomRect.Width = Convert.ToInt32(data.Substring(0, index));
+            dom.DomRect.Width = value;
             data = data.Substring(index + 1);
 
             // 5.Height
             index = data.IndexOf(',');
-            if (-1 == index || index >= (data.Length - 1))
+            if (-1 == index || index >= (data.Length - 1) || !double.TryParse(data.Substring(0, index), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
                 return false;
             }
-            dom.DomRect.Height = Convert.ToInt32(data.Substring(0, index));
+            dom.DomRect.Height = value;
             data = data.Substring(index + 1);
 
             // 6.Z order
             index = data.IndexOf(',');
             if (index >= 0)
             {
-                dom.z = Convert.ToInt32(data.Substring(0, index));
+                if (!int.TryParse(data.Substring(0, index), out dom.z))
+                {
+                    return false;
+                }
                 last = data.Substring(index + 1);
             }
             else
             {
-                dom.z = Convert.ToInt32(data);
+                if (!int.TryParse(data, out dom.z))
+                {
+                    return false;
+                }
                 last = "";
             }
 
@@ -359,8 +367,8 @@ namespace ObnoVia
 
             Point pt = e.GetPosition(Web);
             MoveDom dom = GetBestMoveDom(pt);
-            if (null != dom && Math.Abs((pt.X - PointStart.X)) >= MinMove.Width
-                && Math.Abs((pt.Y - PointStart.Y)) >= MinMove.Height)
+            if (null != dom && (Math.Abs((pt.X - PointStart.X)) >= MinMove.Width
+                || Math.Abs((pt.Y - PointStart.Y)) >= MinMove.Height))
             {
                 try
                 {
@@ -380,6 +388,7 @@ namespace ObnoVia
                 WebBorder = e.OriginalSource as Border;
             }
 
+            WebBorder.ManipulationDelta -= this.Border_ManiDelta;
             WebBorder.ManipulationDelta += this.Border_ManiDelta;
             Point pt = e.GetPosition(Web);
             MoveDom dom = GetBestMoveDom(pt);
@@ -588,7 +597,7 @@ namespace ObnoVia
             string temp;
             if (PageOrientation.Portrait == GameOrientation)
             {
-                temp = Convert.ToString((int)coordinate * 1.5);
+                temp = Convert.ToString((int)(coordinate * 1.5));
             }
             else
             {

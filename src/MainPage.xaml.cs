@@ -211,7 +211,12 @@ namespace ObnoVia
                 m_NavigatList.Append(uri);
 
                 //获取cookie
-                Config.Set("cookie", GetCookie());
+                string cookie = GetCookie();
+                // Before a page has loaded there is no cookie to read, and the saved one stays.
+                if (cookie != null)
+                {
+                    Config.Set("cookie", cookie);
+                }
             }
         }
 
@@ -270,6 +275,9 @@ namespace ObnoVia
         private void Help_Click(object sender, EventArgs e)
         {
             LoadHelp();
+            // The help page's history entry is the empty address, which Back and Forward show as help.
+            m_NavigatList.Append(new Uri("", UriKind.Relative));
+            PageButtonState();
         }
 
         //关于
@@ -337,7 +345,7 @@ namespace ObnoVia
                     string str = reader.ReadToEnd();
                     Web.NavigateToString(ConvertExtendedASCII(str));
                     // The help page is not a Uri, so the flag is cleared and the history is left
-                    // unchanged.
+                    // to the caller: Help_Click records it as the empty address.
                     m_ForwardOrBack = false;
 
                     reader.Close();

@@ -165,12 +165,13 @@ public class AppTests
     public void TouchesGoToTheTopmostRegisteredElement()
     {
         OpenGame(CrossGame, "Star Jump");
-        phone.Input("notify RM,top,0,0,40,40,2,btn,0,0,100,50,1", "down 10 10", "move 20 20", "up 20 20", "down 60 30", "down 200 200",
-            "notify URM,top", "down 10 10", "notify RM,bad,1,2");
+        phone.Input("notify RM,top,0,0,40,40,2,btn,0,0,100,50,1", "down 10 10", "move 20 10", "up 20 20", "down 60 30", "down 200 200",
+            "notify URM,top", "down 10 10", "notify RM,bad,1,2", "notify RM,nan,a,b,c,d,3", "notify RM,half,0.5,0,40.5,40,3", "down 40 10");
         Assert.EndsWith("ObnoViaRegMove(top)\nGame: script ObnoViaRegMove(btn)\n"
-            + "Game: script ObnoViaDispatchDown(top, 10, 10)\nGame: script ObnoViaDispatchMove(top, 20, 20)\n"
+            + "Game: script ObnoViaDispatchDown(top, 10, 10)\nGame: script ObnoViaDispatchMove(top, 20, 10)\n"
             + "Game: script ObnoViaDispatchUp(top, 20, 20)\nGame: script ObnoViaDispatchDown(btn, 60, 30)\n"
-            + "Game: script ObnoViaUnRegMove(top)\nGame: script ObnoViaDispatchDown(btn, 10, 10)\n", Screen);
+            + "Game: script ObnoViaUnRegMove(top)\nGame: script ObnoViaDispatchDown(btn, 10, 10)\n"
+            + "Game: script ObnoViaRegMove(half)\nGame: script ObnoViaDispatchDown(half, 40, 10)\n", Screen);
 
         phone.Input("notify HD,/MainPage.xaml", "link http://games.example/play?urltype=game", "notify RM,btn,0,0,100,50,1", "down 10 10");
         Assert.EndsWith("ObnoViaDispatchDown(btn, 15, 15)\n", Screen);
@@ -180,7 +181,7 @@ public class AppTests
     public void HideLeavesTheGameForThePageAddress()
     {
         OpenGame(CrossGame, "Star Jump");
-        phone.Input("notify HD,undefine", "notify HD,", "notify CL,hello");
+        phone.Input("notify HD,undefined", "notify HD,", "notify HD", "notify CL,hello");
         Assert.EndsWith("script eval(document.title)\n", Screen);
         phone.Input("notify HD,/MainPage.xaml");
         Assert.Contains("script eval(document.title)\npage MainPage Portrait\n", Screen);
