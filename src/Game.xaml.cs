@@ -120,7 +120,7 @@ namespace ObnoVia
                     break;
                 case OperationType.EUnRegMoveDom:
                     {
-                        UnRegMomveDom(last);
+                        UnRegMoveDom(last);
                     }
                     break;
                 case OperationType.EConsoleLog:
@@ -190,7 +190,7 @@ namespace ObnoVia
             {
                 MoveList.Add(dom);
                 // The topmost element comes last, where GetBestMoveDom takes it.
-                MoveList.Sort(ComparisonDisableDom);
+                MoveList.Sort(ComparisonZOrder);
 
                 if (false == InjectRegDom)
                 {
@@ -205,7 +205,7 @@ namespace ObnoVia
             }
         }
 
-        private void UnRegMomveDom(string data)
+        private void UnRegMoveDom(string data)
         {
             data = data.Trim();
             for (int i = 0; i < MoveList.Count; i++)
@@ -227,7 +227,7 @@ namespace ObnoVia
             }
         }
 
-        public int ComparisonDisableDom(MoveDom x, MoveDom y)
+        public int ComparisonZOrder(MoveDom x, MoveDom y)
         {
             return x.z - y.z;
         }
@@ -447,7 +447,7 @@ namespace ObnoVia
         private static PageOrientation GameOrientation;
         private static SupportedPageOrientation GameSupportOrientation;
 
-        private void ChangeOrientantion(bool IsHorizontal)
+        private void ChangeOrientation(bool IsHorizontal)
         {
             double width = Application.Current.Host.Content.ActualWidth;
             double height = Application.Current.Host.Content.ActualHeight;
@@ -511,7 +511,7 @@ namespace ObnoVia
             }
             else
             {
-                ChangeOrientantion(IsHorizontalGame(orgUri));
+                ChangeOrientation(IsHorizontalGame(orgUri));
             }
             if (null != uri)
             {
@@ -563,8 +563,8 @@ namespace ObnoVia
                 int index = url.IndexOf('?');
                 if (index > 0)
                 {
-                    string mmm = url.Substring(index).ToLower();
-                    if (mmm.IndexOf("urltype=game") != -1)
+                    string query = url.Substring(index).ToLower();
+                    if (query.IndexOf("urltype=game") != -1)
                     {
                         return true;
                     }
@@ -581,8 +581,8 @@ namespace ObnoVia
                 int index = url.IndexOf('?');
                 if (index > 0)
                 {
-                    string mmm = url.Substring(index).ToLower();
-                    if (mmm.IndexOf("screen=cross") != -1)
+                    string query = url.Substring(index).ToLower();
+                    if (query.IndexOf("screen=cross") != -1)
                     {
                         return true;
                     }

@@ -54,7 +54,7 @@ namespace ObnoVia
             // up.
             Navigate(new Uri("http://www.gamehall.example/apps"));
             report = new Report();
-            report.StrartAppReport();
+            report.StartAppReport();
 
             Web.IsScriptEnabled = true;
             Time = new DispatcherTimer();
@@ -457,25 +457,25 @@ namespace ObnoVia
         /// <param name="uri"></param>
         public JsWebSocketClient NewSession(string key, Uri uri)
         {
-            JsWebSocketClient javaClient = null;
+            JsWebSocketClient client = null;
 
             // An existing key returns the client already stored. A new key stores the client only
             // when creation succeeds, so a null result is never kept.
             if (!WebSocketList.ContainsKey(key))
             {
-                javaClient = JsWebSocketClient.CreateNewClient(webBrowser, uri, key);
+                client = JsWebSocketClient.CreateNewClient(webBrowser, uri, key);
                 
-                if (javaClient != null)
+                if (client != null)
                 {
-                    WebSocketList.Add(key, javaClient);
+                    WebSocketList.Add(key, client);
                 }
             }
             else
             {
-                WebSocketList.TryGetValue(key, out javaClient);
+                WebSocketList.TryGetValue(key, out client);
             }
 
-            return javaClient;
+            return client;
         }
 
         /// <summary>
@@ -485,13 +485,13 @@ namespace ObnoVia
         /// <param name="text"></param>
         public void Send(string key, string text)
         {
-            JsWebSocketClient javaClient = null;
+            JsWebSocketClient client = null;
             // An unknown key sends nothing.
-            WebSocketList.TryGetValue(key, out javaClient);
+            WebSocketList.TryGetValue(key, out client);
 
-            if (javaClient != null)
+            if (client != null)
             {
-                javaClient.Send(text);
+                client.Send(text);
             }
         }
 
@@ -501,11 +501,11 @@ namespace ObnoVia
         /// <param name="key"></param>
         public void Close(string key)
         {
-            JsWebSocketClient javaClient = null;
-            WebSocketList.TryGetValue(key, out javaClient);
-            if (javaClient != null)
+            JsWebSocketClient client = null;
+            WebSocketList.TryGetValue(key, out client);
+            if (client != null)
             {
-                javaClient.Close();
+                client.Close();
                 // The entry is removed only after its client has been closed.
                 WebSocketList.Remove(key);
             }
@@ -545,7 +545,7 @@ namespace ObnoVia
         {
         }
 
-        public void StrartAppReport()
+        public void StartAppReport()
         {
             SendReport(TReportType.EStartApp);
         }
@@ -657,7 +657,7 @@ namespace ObnoVia
 
         public string GetUserID()
         {
-            string userId = "jrun_uid";
+            string userIdName = "jrun_uid";
             string cookie = GetCookie();
 
             string str = null;
@@ -666,12 +666,12 @@ namespace ObnoVia
             {
                 // The first occurrence of "jrun_uid" anywhere in the cookie text is used as the
                 // start.
-                int startPos = cookie.IndexOf(userId);
+                int startPos = cookie.IndexOf(userIdName);
                 
                 if (startPos >= 0)
                 {
                     // The value starts after the first '=' that follows the name.
-                    int nPos = cookie.IndexOf('=', startPos + userId.Length);
+                    int nPos = cookie.IndexOf('=', startPos + userIdName.Length);
                     if (nPos >= 0)
                     {
                         int nStart = nPos + 1;
