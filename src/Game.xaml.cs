@@ -55,8 +55,7 @@ namespace ObnoVia
         {
             result = "";
 
-            int i = -1;
-            i = str.IndexOf(',');
+            int i = str.IndexOf(',');
             if (-1 == i)
             {
                 result = str;
@@ -594,17 +593,14 @@ namespace ObnoVia
 
         private static string TranslateCoordinate(double coordinate)
         {
-            string temp;
             if (PageOrientation.Portrait == GameOrientation)
             {
-                temp = Convert.ToString((int)(coordinate * 1.5));
+                return Convert.ToString((int)(coordinate * 1.5));
             }
             else
             {
-                temp = Convert.ToString((int)(coordinate));
+                return Convert.ToString((int)coordinate);
             }
-
-            return temp;
         }
     }
 

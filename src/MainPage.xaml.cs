@@ -58,8 +58,7 @@ namespace ObnoVia
 
             Web.IsScriptEnabled = true;
             Time = new DispatcherTimer();
-            TimeSpan time = new TimeSpan(0, 0, 0, 0, 500);
-            Time.Interval = time;
+            Time.Interval = new TimeSpan(0, 0, 0, 0, 500);
             Time.Tick += new EventHandler(Time_Tick);
             Time.Start();
              
@@ -293,8 +292,7 @@ namespace ObnoVia
         public static void GameLoaded(string strName)
         {
             // Nothing is done when no game has been logged.
-            int nCount = m_GameList.Count;
-            if (nCount == 0)
+            if (m_GameList.Count == 0)
             {
                 return;
             }
@@ -306,7 +304,7 @@ namespace ObnoVia
             }
             else
             {
-                m_GameList[0].GameName = GetResourceString("NoTitle"); ;
+                m_GameList[0].GameName = GetResourceString("NoTitle");
             }
             m_GameList.Save();
         }
@@ -351,7 +349,7 @@ namespace ObnoVia
                     reader.Close();
                     stream.Close();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -387,11 +385,10 @@ namespace ObnoVia
                 object cookie = Web.InvokeScript("eval", new string[] { "document.cookie" });
                 if (cookie is string)
                 {
-                    string strCookie = cookie as string;
-                    return strCookie;
+                    return (string)cookie;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
             }
@@ -604,10 +601,8 @@ namespace ObnoVia
             }
 
             string strDesUri = "http://phone.obnovia.example/obnovia.do";
-            // The upload is asynchronous, so the constructor returns before the server answers.
+            // The upload is asynchronous, so SendReport returns before the server answers.
             client.UploadStringAsync(new Uri(strDesUri), null, strBuilder.ToString(), type);
-
-            strBuilder = null;
         }
 
         private void WebClient_UploadProgressChanged(object sender, UploadProgressChangedEventArgs e)
@@ -630,7 +625,7 @@ namespace ObnoVia
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -638,14 +633,12 @@ namespace ObnoVia
         public string GetDeviceUniqueId()
         {
             byte[] deviceId = Microsoft.Phone.Info.DeviceExtendedProperties.GetValue("DeviceUniqueId") as byte[];
-            string strId = "";
             string value = "";
             // Each byte is appended in decimal without padding or separator. For example, bytes
             // {1, 23} give "123", the same text as {12, 3}.
             foreach (byte b in deviceId)
             {
-                strId = b.ToString();
-                value += strId;
+                value += b.ToString();
             }
            return value;
         }
